@@ -1,0 +1,18 @@
+using Newtonsoft.Json.Converters;
+using System.Runtime.Serialization;
+using System.Text.Json.Serialization;
+
+namespace Clients.SailPlay.Params
+{
+    /// <summary>
+    /// Параметры для получения усера, с которого мы переносим данные, при обьединении юзеров
+    /// </summary>
+    [JsonConverter(typeof(StringEnumConverter))]
+    public enum FromUserParam
+    {
+        [EnumMember(Value = "from_phone")]
+        FromPhone, //Номер телефона пользователя
+        [EnumMember(Value = "from_oid")]
+        FromOid,
+    }
+}

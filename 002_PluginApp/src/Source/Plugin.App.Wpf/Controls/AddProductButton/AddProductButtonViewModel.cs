@@ -1,0 +1,104 @@
+using System;
+using System.Linq;
+using System.Reactive.Disposables;
+using System.Reactive.Linq;
+using System.Threading.Tasks;
+using System.Windows;
+using Plugin.App.Extensions;
+using Plugin.App.Models.SailPlay;
+using Plugin.Sdk.Extensions;
+using Plugin.Sdk.Wpf.ViewModels;
+using ReactiveUI;
+using ReactiveUI.Fody.Helpers;
+using Resto.Front.Api;
+using Resto.Front.Api.Editors.Stubs;
+using Resto.Front.Api.Exceptions;
+using Resto.Front.Api.Extensions;
+using Unit = System.Reactive.Unit;
+
+namespace Plugin.App.Wpf.Controls
+{
+    public class AddProductButtonViewModel : ReactiveObject, IDisposable
+    {
+        private readonly CompositeDisposable _disposables;
+        private readonly AddProductButton _view;
+
+        public AddProductButtonViewModel(AddProductButton view)
+        {
+            _view = view;
+            AddProductCommand = ReactiveCommand.CreateFromObservable(AddProduct);
+            var disp = new CompositeDisposable();
+            disp.Add(AddProductCommand.ThrownExceptions.Subscribe(ex => { }));
+            _disposables = disp;
+        }
+
+        [Reactive]
+        public AddProductItem Product { get; set; }
+
+        public ReactiveCommand<Unit, Unit> AddProductCommand { get; }
+
+        private IObservable<Unit> AddProduct()
+        {
+            return Observable
+                .StartAsync(
+                    () => Task.Factory.StartNew(() => { Action(); }),
+                    RxApp.MainThreadScheduler);
+        }
+
+        public void Dispose()
+        {
+            _disposables?.Dispose();
+        }
+
+        private void Action()
+        {
+	        (Product.Screen as AppRouterScreen)?.View.Dispatcher.Invoke(() =>
+	        {
+		        try
+		        {
+			        if (Product.Order == null)
+			        {
+				        return;
+			        }
+
+			        if (Product.OperationService == null)
+			        {
+				        return;
+			        }
+
+			        var product = Product.OperationService.GetProductById(Product.Id);
+			        var order = Product.Order.Guests.AsEnumerable().FirstOrDefault();
+
+			        var modifiers = Product.OperationService.GetGroupModifiers(product);
+
+			        if (modifiers.Any())
+			        {
+				        Product.ViewService.NavigateToModifyChangeDialog(Product.Screen, Product, modifiers);
+				        return;
+			        }
+
+			        var ss = Product.OperationService.CreateEditSession();
+			        var orderStub = Product.OperationService.GetOrderById(Product.Order.Id);
+
+			        ss.AddOrderProductItem(1, product, orderStub, order);
+
+			        Product.OperationService.SubmitChanges(ss, Product.Credentials);
+
+			        Product.OperationService.AddNotificationMessage($"Блюдо '{product?.Name}' было добавлено.");
+		        }
+		        catch (EntityNotFoundException)
+		        {
+			        Product.OperationService.AddErrorMessage($"Не удалось добавить позицию.");
+		        }
+		        catch (ConstraintViolationException)
+		        {
+			        Product.OperationService.AddErrorMessage($"Не удалось добавить позицию.");
+		        }
+		        catch (Exception)
+		        {
+			        Product.OperationService.AddErrorMessage($"Не удалось добавить позицию.");
+		        }
+	        });
+        }
+    }
+}
