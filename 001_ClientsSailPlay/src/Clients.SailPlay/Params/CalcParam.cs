@@ -24,5 +24,7 @@ namespace Clients.SailPlay.Params
         Verbose,
         [EnumMember(Value = "attrs")]
         Attrs,
+        [EnumMember(Value = "test_request")]
+        TestRequest, //Тестовый запрос
     }
 }

@@ -20,6 +20,8 @@ namespace Clients.SailPlay.Params
         [EnumMember(Value = "force_complete")]
         ForceComplete,
         [EnumMember(Value = "attrs")]
-        Attrs //Пользовательские атрибуты покупки
+        Attrs, //Пользовательские атрибуты покупки
+        [EnumMember(Value = "test_request")]
+        TestRequest //Тестовый запрос
     }
 }
