@@ -41,7 +41,7 @@ namespace Plugin
                 .SingleInstance();
             
             builder.RegisterType<QuickCheckinService>().As<IQuickCheckinService>()
-                .SingleInstance();
+                .SingleInstance().AutoActivate();
             
             builder.RegisterType<OrderService>().As<IOrderService>()
                 .SingleInstance();

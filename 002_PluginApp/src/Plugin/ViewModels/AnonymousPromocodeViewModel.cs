@@ -93,7 +93,7 @@ namespace Plugin.App.Wpf.ViewModels
             IDialogNotifyService notifyService,
             IOrder order,
             IScreen screen,
-            WindowOptions windowOptions = null)
+            WindowOptions windowOptions = default)
         {
             Router = new RoutingState();
             _logger = logger;
@@ -251,12 +251,12 @@ namespace Plugin.App.Wpf.ViewModels
             try
             {
                 var status = _loyaltyService.CheckPromocode(Promocode);
-                if (status == LoyaltySailPlayService.PromocodeStatus.Success)
+                if (status == LoyaltySailPlayService.PromocodeStatus.Ok)
                 {
                     var order = _operationService.GetOrderById(_order.Id);
                     var appliedPromocode = _couponService.AddCoupon(
                         order: order,
-                        promocode: Promocode,
+                        coupon: Promocode,
                         operationService: _operationService);
                     
                     Dispatcher.Invoke(() =>

@@ -6,7 +6,7 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Threading;
 using System.Windows.Threading;
-using Clients.SailPlay.Models.Details;
+using Status = Clients.SailPlay.Enums.ResponceStatus;
 using Plugin.App.Extensions;
 using Plugin.App.Interfaces;
 using Plugin.App.Models;
@@ -25,7 +25,6 @@ using Plugin.Sdk.Wpf.Controls;
 using Resto.Front.Api;
 using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.UI;
-using ILogger = Serilog.ILogger;
 
 namespace Plugin.App.Wpf.ViewModels
 {
@@ -156,7 +155,7 @@ namespace Plugin.App.Wpf.ViewModels
                     () =>
                     {
                         _disposables?.Dispose();
-                        HostScreen.Router.NavigateBack.Execute();
+                        HostScreen.Router.NavigateBack.Execute().Subscribe();
                     });
             }
             catch (Exception exception)

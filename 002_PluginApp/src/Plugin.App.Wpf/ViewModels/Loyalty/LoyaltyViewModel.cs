@@ -478,7 +478,7 @@ namespace Plugin.App.Wpf.ViewModels.Loyalty
                 Dispatcher.Invoke(() =>
                 {
                     Router.NavigateAndReset.Execute(_viewService
-                        .NavigateToPointsHistory(Router, HostScreen, _order));
+                        .NavigateToPointsHistory(Router, HostScreen, _order)).Subscribe();
                 });
             }
             catch (Exception ex)
@@ -494,7 +494,7 @@ namespace Plugin.App.Wpf.ViewModels.Loyalty
                 Dispatcher.Invoke(()=>
                 {
                     Router.NavigateAndReset.Execute(_viewService
-                        .NavigateToPointsHistory(Router, HostScreen, _order));
+                        .NavigateToPointsHistory(Router, HostScreen, _order)).Subscribe();
                 });
             }
             catch (Exception ex)
@@ -518,7 +518,7 @@ namespace Plugin.App.Wpf.ViewModels.Loyalty
                 Dispatcher.Invoke(()=>
                 {
                     Router.NavigateAndReset.Execute(_viewService
-                        .NavigateToOrdersHistory(Router, HostScreen, _order));
+                        .NavigateToOrdersHistory(Router, HostScreen, _order)).Subscribe();
                 });
             }
             catch (Exception ex)
@@ -541,7 +541,7 @@ namespace Plugin.App.Wpf.ViewModels.Loyalty
                 Dispatcher.Invoke(()=>
                 {
                     Router.NavigateAndReset.Execute(_viewService
-                        .NavigateToUserPrivilege(Router, HostScreen, _order));
+                        .NavigateToUserPrivilege(Router, HostScreen, _order)).Subscribe();
                 });
             }
             catch (Exception ex)
@@ -564,7 +564,7 @@ namespace Plugin.App.Wpf.ViewModels.Loyalty
                 Dispatcher.Invoke(()=>
                 {
                     Router.NavigateAndReset.Execute(_viewService
-                        .NavigateToOffers(Router, HostScreen, _operationService, _order));
+                        .NavigateToOffers(Router, HostScreen, _operationService, _order)).Subscribe();
                 });
             }
             catch (Exception ex)
@@ -615,7 +615,7 @@ namespace Plugin.App.Wpf.ViewModels.Loyalty
             try
             {
                 var promocodeStatus = _loyaltyService.CheckPromocode(Promocode, Phone);
-                if(promocodeStatus == LoyaltySailPlayService.PromocodeStatus.Success)
+                if(promocodeStatus == LoyaltySailPlayService.PromocodeStatus.Ok)
                 {
                     var orderCheckCopy = _operationService.GetOrderById(_order.Id);
                     var coupon = _couponService.AddCoupon(orderCheckCopy, Promocode, _operationService);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Plugin.App.Extensions;
 using Plugin.App.Helpers;
 using Plugin.App.Interfaces;
 using Resto.Front.Api;

@@ -30,6 +30,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using ICredentials = Resto.Front.Api.Data.Security.ICredentials;
 
 namespace Plugin.App.Services.SailPlay
 {
@@ -250,15 +251,15 @@ namespace Plugin.App.Services.SailPlay
                     .ToList();
 
                 calcParameters.Add(CalcParam.Cart, splitOrderData.Products);
-                calcParameters.Add(CalcParam.Coupons, listOrder.SelectMany(o => _orderCouponService.GetCoupons(o))
+                calcParameters.Add(CalcParam.Promocodes, listOrder.SelectMany(o => _orderCouponService.GetCoupons(o))
                     .ToArray());
-                calcParameters.Add(CalcParam.Attributes, _attributesService.GetClosedOrderAttributes(listOrder));
+                calcParameters.Add(CalcParam.Attrs, _attributesService.GetClosedOrderAttributes(listOrder));
             }
             else
             {
                 calcParameters.Add(CalcParam.Cart, order.Items.GetCart());
-                calcParameters.Add(CalcParam.Coupons, _orderCouponService.GetCoupons(order).ToArray());
-                calcParameters.Add(CalcParam.Attributes, _attributesService.GetOrderAttributes(order));
+                calcParameters.Add(CalcParam.Promocodes, _orderCouponService.GetCoupons(order).ToArray());
+                calcParameters.Add(CalcParam.Attrs, _attributesService.GetOrderAttributes(order));
             }
 
             calcParameters.Add(CalcParam.TestRequest, 1);
@@ -286,14 +287,14 @@ namespace Plugin.App.Services.SailPlay
                 var card = _orderUserService.GetUserCard(order);
                 if (!string.IsNullOrWhiteSpace(card))
                 {
-                    parameters.Add(CalcParam.UserType, card);
+                    parameters.Add(CalcParam.OriginUserId, card);
                 }
                 else if (!string.IsNullOrWhiteSpace(phone))
                 {
-                    parameters.Add(CalcParam.Phone, phone);
+                    parameters.Add(CalcParam.UserPhone, phone);
                 }
 
-                var response = _purchaseClient.Calc(parameters, requestTimeout: requestTimeout).Data;
+                var response = _purchaseClient.Calc(parameters, timeout: requestTimeout).Data;
                 if (response is { } && response.Status == ResponceStatus.Ok)
                 {
                     entry.AbsoluteExpiration = DateTimeOffset.Now.AddMinutes(1);
@@ -327,7 +328,7 @@ namespace Plugin.App.Services.SailPlay
         /// <returns>Результат проверки промокода</returns>
         public PromocodeStatus CheckPromocode(string promocode, string phone = null)
         {
-            var response = _promocodeClient.SearchPromocode(promocode, new KeyValuePair<UserIdParam, object>(UserIdParam.Phone, phone));
+            var response = _promocodeClient.SearchPromocode(promocode, new KeyValuePair<UserIdParam, object>(UserIdParam.UserPhone, phone));
             if (response is null || response.StatusCode == 0)
             {
                 return PromocodeStatus.NotFound;
@@ -378,11 +379,11 @@ namespace Plugin.App.Services.SailPlay
             if (parentId == null)
             {
                 order = _operationService.TryGetOrderById(order.Id);
-                purchaseParam.Add(CreatePurchaseParam.Points, (int)_paymentService.GetPointsCount(order));
-                purchaseParam.Add(CreatePurchaseParam.PurchaseNum, OrderNumSailPlayHelper.GetOrderNum(order));
-                purchaseParam.Add(CreatePurchaseParam.Coupons, _orderCouponService.GetCoupons(order).ToArray());
-                purchaseParam.Add(CreatePurchaseParam.Products, order.Items.GetCart());
-                purchaseParam.Add(CreatePurchaseParam.Attributes, _attributesService.GetOrderAttributes(order));
+                purchaseParam.Add(CreatePurchaseParam.DiscountPointsWriteoff, (int)_paymentService.GetPointsCount(order));
+                purchaseParam.Add(CreatePurchaseParam.OrderNum, OrderNumSailPlayHelper.GetOrderNum(order));
+                purchaseParam.Add(CreatePurchaseParam.Promocodes, _orderCouponService.GetCoupons(order).ToArray());
+                purchaseParam.Add(CreatePurchaseParam.Cart, order.Items.GetCart());
+                purchaseParam.Add(CreatePurchaseParam.Attrs, _attributesService.GetOrderAttributes(order));
                 userPhone = _orderUserService.GetUserPhone(order);
                 userCard = _orderUserService.GetUserCard(order);
             }
@@ -403,12 +404,12 @@ namespace Plugin.App.Services.SailPlay
                     return null;
                 }
 
-                purchaseParam.Add(CreatePurchaseParam.Points, listOrder.Sum(o => (int)_paymentService.GetPointsCount(o)));
-                purchaseParam.Add(CreatePurchaseParam.PurchaseNum, splitOrderData.SailPlayOrderNumber);
-                purchaseParam.Add(CreatePurchaseParam.Coupons, listOrder.SelectMany(o => _orderCouponService.GetCoupons(o))
+                purchaseParam.Add(CreatePurchaseParam.DiscountPointsWriteoff, listOrder.Sum(o => (int)_paymentService.GetPointsCount(o)));
+                purchaseParam.Add(CreatePurchaseParam.OrderNum, splitOrderData.SailPlayOrderNumber);
+                purchaseParam.Add(CreatePurchaseParam.Promocodes, listOrder.SelectMany(o => _orderCouponService.GetCoupons(o))
                     .ToArray());
-                purchaseParam.Add(CreatePurchaseParam.Products, splitOrderData.Products);
-                purchaseParam.Add(CreatePurchaseParam.Attributes, _attributesService.GetClosedOrderAttributes(listOrder));
+                purchaseParam.Add(CreatePurchaseParam.Cart, splitOrderData.Products);
+                purchaseParam.Add(CreatePurchaseParam.Attrs, _attributesService.GetClosedOrderAttributes(listOrder));
                 userPhone = _orderUserService.GetUserPhone(listOrder.FirstOrDefault());
                 userCard = _orderUserService.GetUserCard(listOrder.FirstOrDefault());
             }
@@ -416,11 +417,11 @@ namespace Plugin.App.Services.SailPlay
             purchaseParam.Add(CreatePurchaseParam.TestRequest, 1);
             if (!string.IsNullOrWhiteSpace(userCard))
             {
-                userIdPair = new KeyValuePair<UserIdParam, object>(UserIdParam.Card, userCard);
+                userIdPair = new KeyValuePair<UserIdParam, object>(UserIdParam.OriginUserId, userCard);
             }
             else if (!string.IsNullOrWhiteSpace(userPhone))
             {
-                userIdPair = new KeyValuePair<UserIdParam, object>(UserIdParam.Phone, userPhone);
+                userIdPair = new KeyValuePair<UserIdParam, object>(UserIdParam.UserPhone, userPhone);
             }
             else
             {

@@ -100,7 +100,7 @@ namespace Plugin.App.Workers
 
 						if (userData != null)
 						{
-							if (userData.Status == Clients.SailPlay.Enums.ResponceStatus.Success)
+							if (userData.Status == Clients.SailPlay.Enums.ResponceStatus.Ok)
 							{
 								var checkinUserData = _orderUserService.GetUserData(_order);
 

@@ -61,7 +61,7 @@ namespace Plugin.App.Wpf.ViewModels
                 ReactiveCommand.Create(
                         () =>
                         {
-                            HostScreen.Router.NavigateBack.Execute();
+                            HostScreen.Router.NavigateBack.Execute().Subscribe();
                         })
                     .DisposeWith(_disposable);
 

@@ -82,7 +82,7 @@ namespace Plugin.App.Wpf.ViewModels
 
             BackCommand = ReactiveCommand.CreateFromObservable(
                     () => Observable
-                        .StartAsync(() => Task.Factory.StartNew(() => HostScreen.Router.NavigateBack.Execute()))
+                        .StartAsync(() => Task.Factory.StartNew(() => HostScreen.Router.NavigateBack.Execute().Subscribe()))
                         .SelectMany(_ => Observable.Empty<IRoutableViewModel>()), CanBackObservable)
                 .DisposeWith(_disposables);
 

@@ -251,7 +251,7 @@ namespace Plugin.App.Wpf.ViewModels
                             userData = _sailPlayUserService.GetUserData(scanValue);
                         }
 
-                        if ((userData is null || userData.Status.Equals(ResponceStatus.RequestFailed)) && _validateService.Phone(scanValue))
+                        if ((userData is null || userData.Status.Equals(ResponceStatus.Error)) && _validateService.Phone(scanValue))
                         {
                             _viewManager.ChangeProgressBarMessage(
                                 "Получение информации о пользователе через номер телефона.");
@@ -262,7 +262,7 @@ namespace Plugin.App.Wpf.ViewModels
                         
                         if (userData != null)
                         {
-                            if (userData.Status.Equals(ResponceStatus.Successful))
+                            if (userData.Status.Equals(ResponceStatus.Ok))
                             {
                                 _orderUserService.AddUser(_order, userData, _operationService);
                                 try
