@@ -48,7 +48,7 @@ public sealed class ClientJobTests(SailPlayServerFixture server)
         Assert.True(customVar.IsSuccessful);
         Assert.Equal("tea", (string)JObject.Parse(merged.Content)["custom_vars"]["drink"]);
         Assert.Equal("User not found", users.GetUserInfo(Phone("79990001002")).Data.Message);
-        Assert.Equal("1001-000017", users.GetUserInfo(new(UserIdParam.OriginUserId, "CARD0001")).Data.History.Single().OrderNum);
+        Assert.Equal("1001-000017", users.GetUserInfo(new(UserIdParam.OriginUserId, "1000000001")).Data.History.Single().OrderNum);
     }
 
     [Fact]
