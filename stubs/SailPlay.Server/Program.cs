@@ -30,8 +30,11 @@ public static class Program
             port,
             listen => listen.UseHttps(X509CertificateLoader.LoadPkcs12FromFile(cert, null))));
 
+        // the state is also a service, so a test that starts the server in its process can read it
+        var state = SailPlayState.Load(seed);
+        builder.Services.AddSingleton(state);
         var app = builder.Build();
-        var api = new SailPlayApi(SailPlayState.Load(seed));
+        var api = new SailPlayApi(state);
         app.Use(async (context, next) =>
         {
             await next();
