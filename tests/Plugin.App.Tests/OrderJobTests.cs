@@ -107,7 +107,7 @@ public sealed class OrderJobTests : IDisposable
         Assert.Equal(36m, Number(bill, "Будет накоплено бонусов:"));
         Assert.Equal(100m, Number(bill, "Будет списано бонусов:"));
         Assert.Equal(82m, Number(bill, "Скидка SailPlay:"));
-        // not asserted: "ИТОГО с учетом программы лояльности:" takes the SailPlay discount off twice (test-findings.md)
+        Assert.Equal(638m, Number(bill, "ИТОГО с учетом программы лояльности:"));
         var qr = Regex.Match(string.Join("\n", anonymousBill), @"\[QR (\d{10})\]").Groups[1].Value;
         Assert.EndsWith(anonymous.Number.ToString("000000"), qr);
         var payload = JObject.Parse(plugin.Resolve<IAppCache>().Get<string>("clients.payload." + qr));

@@ -136,7 +136,7 @@ namespace Plugin.App.EventsHandlers
             var calc = LoyaltyService.GetCalc(order, (int)TimeSpan.FromSeconds(3).TotalMilliseconds);
             var provisionalPoints = _loyaltySailPlayService.GetProvisionalPoints(order);
             var siteDiscount = _orderDiscountService.GetSailPlayDiscount(order, calc);
-            var discountedSum = order.ResultSum - provisionalPoints - siteDiscount;
+            var discountedSum = order.FullSum - provisionalPoints - siteDiscount;
 
             if (order.CustomerIds.FirstOrDefault() != default && calc != null && calc.Cart?.TotalPoints > 0)
             {
