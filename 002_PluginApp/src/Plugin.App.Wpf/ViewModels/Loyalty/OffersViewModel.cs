@@ -4,10 +4,6 @@ namespace Plugin.App.Wpf.ViewModels.Loyalty
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
     using System.Linq;
-    using System.Reactive;
-    using System.Reactive.Linq;
-    using System.Threading.Tasks;
-    using System.Windows.Threading;
     using Clients.SailPlay.Interfaces;
     using Extensions;
     using Interfaces;
@@ -23,17 +19,14 @@ namespace Plugin.App.Wpf.ViewModels.Loyalty
     /// <summary>
     /// Предложения гостю: подарки по промокодам и рекомендованные блюда, которые можно добавить в заказ
     /// </summary>
-    public class OffersViewModel : ReactiveObject, IRoutableViewModel
+    public class OffersViewModel : GuestPageViewModel
     {
-        private readonly ILogger _logger;
         private readonly ILoyaltySailPlayService _loyaltyService;
-        private readonly IOrderUserService _userService;
         private readonly IUserClient _userClient;
         private readonly IProductService _productService;
         private readonly IViewService _viewService;
         private readonly ICredentials _credentials;
         private readonly IOperationService _operationService;
-        private readonly IOrder _order;
 
         public OffersViewModel(
             ILogger logger,
@@ -46,22 +39,17 @@ namespace Plugin.App.Wpf.ViewModels.Loyalty
             IOperationService operationService,
             IOrder order,
             IScreen screen)
+            : base(logger, userService, order, screen)
         {
-            _logger = logger;
             _loyaltyService = loyaltyService;
-            _userService = userService;
             _userClient = userClient;
             _productService = productService;
             _viewService = viewService;
             _credentials = credentials;
             _operationService = operationService;
-            _order = order;
-            HostScreen = screen;
             Offers = new ObservableCollection<PreferenceItem>();
             Products = new ObservableCollection<AddProductItem>();
 
-            LoadCommand = ReactiveCommand.CreateFromObservable(LoadObservable);
-            LoadCommand.ThrownExceptions.Subscribe(ex => _logger.Error(ex, ex.Message));
             LoadCommand.Execute().RunAsync();
         }
 
@@ -77,64 +65,48 @@ namespace Plugin.App.Wpf.ViewModels.Loyalty
         [Reactive]
         public ObservableCollection<AddProductItem> Products { get; set; }
 
-        public Dispatcher Dispatcher => (HostScreen as AppRouterScreen)?.View.Dispatcher;
-        public string UrlPathSegment => "OffersView";
-        public IScreen HostScreen { get; }
-        public ReactiveCommand<Unit, Unit> LoadCommand { get; }
+        public override string UrlPathSegment => "OffersView";
 
         /// <summary>
         /// Загрузка предложений для гостя заказа
         /// </summary>
-        public void Load()
+        protected override void LoadGuestData()
         {
-            try
+            var userData = UserService.GetUserData(Order);
+            if (userData == null)
             {
-                var userData = _userService.GetUserData(_order);
-                if (userData == null)
-                {
-                    return;
-                }
-
-                var userIdParam = userData.GetUserIdParam();
-                var offers = _loyaltyService.GetPreference(userIdParam) ?? new List<PreferenceItem>();
-
-                var attributes = _userClient.GetUserAttributes(userIdParam).Data?.Result;
-                var products = new[] { attributes?.RecommendedDish, attributes?.BonusDish, attributes?.FavouriteDish }
-                    .Where(values => values != null)
-                    .SelectMany(values => values)
-                    .SelectMany(item => item.Value?.GetSkus() ?? Enumerable.Empty<string>())
-                    .Distinct()
-                    .Select(_productService.GetProductByIdentifier)
-                    .Where(product => product != null)
-                    .Select(product => new AddProductItem
-                    {
-                        Id = product.Id,
-                        Name = product.Name,
-                        Price = product.Price,
-                        Order = _order,
-                        Credentials = _credentials,
-                        OperationService = _operationService,
-                        ViewService = _viewService,
-                        Screen = HostScreen
-                    })
-                    .ToList();
-
-                Dispatcher?.Invoke(() =>
-                {
-                    Offers = new ObservableCollection<PreferenceItem>(offers);
-                    Products = new ObservableCollection<AddProductItem>(products);
-                });
+                return;
             }
-            catch (Exception ex)
+
+            var userIdParam = userData.GetUserIdParam();
+            var offers = _loyaltyService.GetPreference(userIdParam) ?? new List<PreferenceItem>();
+
+            var attributes = _userClient.GetUserAttributes(userIdParam).Data?.Result;
+            var products = new[] { attributes?.RecommendedDish, attributes?.BonusDish, attributes?.FavouriteDish }
+                .Where(values => values != null)
+                .SelectMany(values => values)
+                .SelectMany(item => item.Value?.GetSkus() ?? Enumerable.Empty<string>())
+                .Distinct()
+                .Select(_productService.GetProductByIdentifier)
+                .Where(product => product != null)
+                .Select(product => new AddProductItem
+                {
+                    Id = product.Id,
+                    Name = product.Name,
+                    Price = product.Price,
+                    Order = Order,
+                    Credentials = _credentials,
+                    OperationService = _operationService,
+                    ViewService = _viewService,
+                    Screen = HostScreen
+                })
+                .ToList();
+
+            Dispatcher?.Invoke(() =>
             {
-                _logger.Error(ex, ex.Message);
-            }
-        }
-
-        public IObservable<Unit> LoadObservable()
-        {
-            return Observable
-                .StartAsync(() => Task.Factory.StartNew(Load), RxApp.MainThreadScheduler);
+                Offers = new ObservableCollection<PreferenceItem>(offers);
+                Products = new ObservableCollection<AddProductItem>(products);
+            });
         }
     }
 }

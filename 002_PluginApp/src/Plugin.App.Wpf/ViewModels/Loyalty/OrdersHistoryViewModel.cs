@@ -3,10 +3,6 @@ namespace Plugin.App.Wpf.ViewModels.Loyalty
     using System;
     using System.Collections.ObjectModel;
     using System.Linq;
-    using System.Reactive;
-    using System.Reactive.Linq;
-    using System.Threading.Tasks;
-    using System.Windows.Threading;
     using Interfaces;
     using Models.SailPlay;
     using Plugin.Sdk.Wpf.ViewModels;
@@ -18,22 +14,13 @@ namespace Plugin.App.Wpf.ViewModels.Loyalty
     /// <summary>
     /// История заказов гостя
     /// </summary>
-    public class OrdersHistoryViewModel : ReactiveObject, IRoutableViewModel
+    public class OrdersHistoryViewModel : GuestPageViewModel
     {
-        private readonly ILogger _logger;
-        private readonly IOrderUserService _userService;
-        private readonly IOrder _order;
-
         public OrdersHistoryViewModel(ILogger logger, IOrderUserService userService, IOrder order, IScreen screen)
+            : base(logger, userService, order, screen)
         {
-            _logger = logger;
-            _userService = userService;
-            _order = order;
-            HostScreen = screen;
             Rows = new ObservableCollection<OrderHistoryRow>();
 
-            LoadCommand = ReactiveCommand.CreateFromObservable(LoadObservable);
-            LoadCommand.ThrownExceptions.Subscribe(ex => _logger.Error(ex, ex.Message));
             LoadCommand.Execute().RunAsync();
         }
 
@@ -43,45 +30,29 @@ namespace Plugin.App.Wpf.ViewModels.Loyalty
         [Reactive]
         public ObservableCollection<OrderHistoryRow> Rows { get; set; }
 
-        public Dispatcher Dispatcher => (HostScreen as AppRouterScreen)?.View.Dispatcher;
-        public string UrlPathSegment => "OrdersHistoryView";
-        public IScreen HostScreen { get; }
-        public ReactiveCommand<Unit, Unit> LoadCommand { get; }
+        public override string UrlPathSegment => "OrdersHistoryView";
 
         /// <summary>
         /// Загрузка истории заказов гостя заказа
         /// </summary>
-        public void Load()
+        protected override void LoadGuestData()
         {
-            try
-            {
-                var userData = _userService.GetUserData(_order);
-                var rows = userData?.History?
-                    .Where(item => !string.IsNullOrEmpty(item.OrderNum))
-                    .GroupBy(item => item.OrderNum)
-                    .Select(group => group.First())
-                    .OrderByDescending(item => item.ActionDate)
-                    .Select((item, index) => new OrderHistoryRow
-                    {
-                        Id = index + 1,
-                        DateTime = item.ActionDate,
-                        OrderNum = item.OrderNum,
-                        OrderPrice = item.Price.ToString("0.00")
-                    })
-                    .ToList();
+            var userData = UserService.GetUserData(Order);
+            var rows = userData?.History?
+                .Where(item => !string.IsNullOrEmpty(item.OrderNum))
+                .GroupBy(item => item.OrderNum)
+                .Select(group => group.First())
+                .OrderByDescending(item => item.ActionDate)
+                .Select((item, index) => new OrderHistoryRow
+                {
+                    Id = index + 1,
+                    DateTime = item.ActionDate,
+                    OrderNum = item.OrderNum,
+                    OrderPrice = item.Price.ToString("0.00")
+                })
+                .ToList();
 
-                Dispatcher?.Invoke(() => Rows = new ObservableCollection<OrderHistoryRow>(rows ?? Enumerable.Empty<OrderHistoryRow>()));
-            }
-            catch (Exception ex)
-            {
-                _logger.Error(ex, ex.Message);
-            }
-        }
-
-        public IObservable<Unit> LoadObservable()
-        {
-            return Observable
-                .StartAsync(() => Task.Factory.StartNew(Load), RxApp.MainThreadScheduler);
+            Dispatcher?.Invoke(() => Rows = new ObservableCollection<OrderHistoryRow>(rows ?? Enumerable.Empty<OrderHistoryRow>()));
         }
     }
 }

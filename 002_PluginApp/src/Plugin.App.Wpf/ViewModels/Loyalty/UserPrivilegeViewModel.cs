@@ -3,10 +3,6 @@ namespace Plugin.App.Wpf.ViewModels.Loyalty
     using System;
     using System.Collections.ObjectModel;
     using System.Linq;
-    using System.Reactive;
-    using System.Reactive.Linq;
-    using System.Threading.Tasks;
-    using System.Windows.Threading;
     using Clients.SailPlay.Enums;
     using Clients.SailPlay.Interfaces;
     using Extensions;
@@ -21,24 +17,16 @@ namespace Plugin.App.Wpf.ViewModels.Loyalty
     /// <summary>
     /// Привилегии гостя: сколько покупок осталось до получения привилегии
     /// </summary>
-    public class UserPrivilegeViewModel : ReactiveObject, IRoutableViewModel
+    public class UserPrivilegeViewModel : GuestPageViewModel
     {
-        private readonly ILogger _logger;
-        private readonly IOrderUserService _userService;
         private readonly IUserClient _userClient;
-        private readonly IOrder _order;
 
         public UserPrivilegeViewModel(ILogger logger, IOrderUserService userService, IUserClient userClient, IOrder order, IScreen screen)
+            : base(logger, userService, order, screen)
         {
-            _logger = logger;
-            _userService = userService;
             _userClient = userClient;
-            _order = order;
-            HostScreen = screen;
             Privileges = new ObservableCollection<UserPrivilegeItem>();
 
-            LoadCommand = ReactiveCommand.CreateFromObservable(LoadObservable);
-            LoadCommand.ThrownExceptions.Subscribe(ex => _logger.Error(ex, ex.Message));
             LoadCommand.Execute().RunAsync();
         }
 
@@ -48,52 +36,36 @@ namespace Plugin.App.Wpf.ViewModels.Loyalty
         [Reactive]
         public ObservableCollection<UserPrivilegeItem> Privileges { get; set; }
 
-        public Dispatcher Dispatcher => (HostScreen as AppRouterScreen)?.View.Dispatcher;
-        public string UrlPathSegment => "UserPrivilegeView";
-        public IScreen HostScreen { get; }
-        public ReactiveCommand<Unit, Unit> LoadCommand { get; }
+        public override string UrlPathSegment => "UserPrivilegeView";
 
         /// <summary>
         /// Загрузка привилегий гостя заказа из баланса маркетинговых акций
         /// </summary>
-        public void Load()
+        protected override void LoadGuestData()
         {
-            try
+            var userData = UserService.GetUserData(Order);
+            if (userData == null)
             {
-                var userData = _userService.GetUserData(_order);
-                if (userData == null)
-                {
-                    return;
-                }
-
-                var balance = _userClient.GetUserActionsBalance(userData.GetUserIdParam()).Data;
-                if (balance == null || balance.Status != ResponceStatus.Ok || balance.MarketingActionInfo == null)
-                {
-                    return;
-                }
-
-                var privileges = balance.MarketingActionInfo
-                    .Where(item => item.RemainingCount.HasValue)
-                    .Select(item => new UserPrivilegeItem
-                    {
-                        Description = item.Description ?? item.Name,
-                        Count = (int)item.RemainingCount.Value,
-                        CountPostfix = GetCountPostfix((int)item.RemainingCount.Value)
-                    })
-                    .ToList();
-
-                Dispatcher?.Invoke(() => Privileges = new ObservableCollection<UserPrivilegeItem>(privileges));
+                return;
             }
-            catch (Exception ex)
+
+            var balance = _userClient.GetUserActionsBalance(userData.GetUserIdParam()).Data;
+            if (balance == null || balance.Status != ResponceStatus.Ok || balance.MarketingActionInfo == null)
             {
-                _logger.Error(ex, ex.Message);
+                return;
             }
-        }
 
-        public IObservable<Unit> LoadObservable()
-        {
-            return Observable
-                .StartAsync(() => Task.Factory.StartNew(Load), RxApp.MainThreadScheduler);
+            var privileges = balance.MarketingActionInfo
+                .Where(item => item.RemainingCount.HasValue)
+                .Select(item => new UserPrivilegeItem
+                {
+                    Description = item.Description ?? item.Name,
+                    Count = (int)item.RemainingCount.Value,
+                    CountPostfix = GetCountPostfix((int)item.RemainingCount.Value)
+                })
+                .ToList();
+
+            Dispatcher?.Invoke(() => Privileges = new ObservableCollection<UserPrivilegeItem>(privileges));
         }
 
         /// <summary>
