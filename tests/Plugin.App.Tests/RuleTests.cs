@@ -40,6 +40,18 @@ public sealed class RuleTests : IDisposable
     }
 
     [Fact]
+    public void CardLengthFollowsTheConfiguredRangeAndQuickCheckinItsPrefix()
+    {
+        var validate = plugin.Resolve<IValidateService>();
+
+        Assert.Equal(
+            new[] { true, false, true, true, false, false },
+            new[] { validate.Card("1000000001", "10"), validate.Card("100000001", "10"), validate.Card("10000001", "8-12"),
+                validate.Card("100000000001", "8-12"), validate.Card("1000000000001", "8-12"), validate.Card("10000A0001", "10") });
+        Assert.Equal((true, false), (validate.QuickCheckin("s_p:{}"), validate.QuickCheckin("79990000001")));
+    }
+
+    [Fact]
     public void PointsAreSpreadOverOrdersEvenlyUpToEachOrdersSum()
     {
         var latte = plugin.NewOrder(("1", 1));
