@@ -7,8 +7,5 @@ namespace System.Runtime.Remoting
     /// </summary>
     public class RemotingException : SystemException
     {
-        public RemotingException(string message) : base(message)
-        {
-        }
     }
 }

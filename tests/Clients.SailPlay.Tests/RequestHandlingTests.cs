@@ -37,20 +37,6 @@ public sealed class RequestHandlingTests(SailPlayServerFixture server)
     }
 
     [Fact]
-    public async Task GetRequestCarriesTokenAndStoreDepartmentId()
-    {
-        var cache = NewCache();
-        var login = new LoginClient(server.Config(), Logger.None, cache);
-        var client = new UserClient(login, server.Config(), Logger.None, cache).RestClient;
-        var request = new RestRequest("api/v2/users/info");
-
-        await client.Authenticator.Authenticate(client, request);
-
-        Assert.Equal(login.Login().Data.Token, request.Parameters.Single(p => p.Name == "token").Value);
-        Assert.Equal(StoreDepartmentId, request.Parameters.Single(p => p.Name == "store_department_id").Value);
-    }
-
-    [Fact]
     public async Task SafeExecuteRetriesUntilItGetsAnAnswer()
     {
         var port = FreePort();

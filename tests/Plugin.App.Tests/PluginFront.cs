@@ -29,9 +29,8 @@ public sealed class PluginFront : IDisposable
     public const string Ivan = "79990000001";
     public const string CommentProduct = "13579024680135790123";
 
-    /// <param name="withConfig">Write the base config (else the plug-in's defaults).</param>
     /// <param name="http">The base config names the server with http:// (the plug-in saves it back as https://).</param>
-    public PluginFront(bool withConfig = true, bool http = false)
+    public PluginFront(bool http = false)
     {
         CultureInfo.CurrentCulture = CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;   // as FrontHost's console
 
@@ -55,17 +54,14 @@ public sealed class PluginFront : IDisposable
         State = Server.Services.GetRequiredService<SailPlayState>();
 
         ConfigDir = Directory.CreateTempSubdirectory("plugin-app-tests-").FullName;
-        if (withConfig)
-        {
-            File.WriteAllText(Path.Combine(ConfigDir, "base.sailplay_plugin_config.json"),
-                $$"""
-                {
-                  "RangeCountCharCardNumber": "10",
-                  "FirstSailPlayAccount": { "Server": "{{(http ? "http" : "https")}}://localhost:{{port}}/", "StoreDepartmentKey": "demo-key-1001", "StoreDepartmentId": "1001", "PinCode": "1234" },
-                  "SecondSailPlayAccount": {}, "DarkMode": true, "IsBonusesUse": true, "AutoShowLoyalty": false, "PrintAdditionalInformation": true, "TagList": []
-                }
-                """);
-        }
+        File.WriteAllText(Path.Combine(ConfigDir, "base.sailplay_plugin_config.json"),
+            $$"""
+            {
+              "RangeCountCharCardNumber": "10",
+              "FirstSailPlayAccount": { "Server": "{{(http ? "http" : "https")}}://localhost:{{port}}/", "StoreDepartmentKey": "demo-key-1001", "StoreDepartmentId": "1001", "PinCode": "1234" },
+              "SecondSailPlayAccount": {}, "DarkMode": true, "IsBonusesUse": true, "AutoShowLoyalty": false, "PrintAdditionalInformation": true, "TagList": []
+            }
+            """);
 
         Front = new InMemoryFront(Path.Combine(AppContext.BaseDirectory, "menu.json"), Input, Output);
         Host = new PluginHost(Front, ConfigDir, typeof(Plugin.EntryPoint).Assembly);

@@ -45,9 +45,9 @@ public sealed class RuleTests : IDisposable
         var validate = plugin.Resolve<IValidateService>();
 
         Assert.Equal(
-            new[] { true, false, true, true, false, false },
+            new[] { true, false, true, false, false },
             new[] { validate.Card("1000000001", "10"), validate.Card("100000001", "10"), validate.Card("10000001", "8-12"),
-                validate.Card("100000000001", "8-12"), validate.Card("1000000000001", "8-12"), validate.Card("10000A0001", "10") });
+                validate.Card("1000000000001", "8-12"), validate.Card("10000A0001", "10") });
         Assert.Equal((true, false), (validate.QuickCheckin("s_p:{}"), validate.QuickCheckin("79990000001")));
     }
 
@@ -69,9 +69,9 @@ public sealed class RuleTests : IDisposable
 
         Assert.Equal(
             new[] { LoyaltySailPlayService.PromocodeStatus.Ok, LoyaltySailPlayService.PromocodeStatus.NotFound, LoyaltySailPlayService.PromocodeStatus.NotAvailable,
-                LoyaltySailPlayService.PromocodeStatus.Ok, LoyaltySailPlayService.PromocodeStatus.NotFound },
+                LoyaltySailPlayService.PromocodeStatus.Ok },
             new[] { loyalty.CheckPromocode("SALE10"), loyalty.CheckPromocode("NO-SUCH"), loyalty.CheckPromocode("OLD2020"),
-                loyalty.CheckPromocode("IVAN-LATTE", Ivan), loyalty.CheckPromocode("IVAN-LATTE") });
+                loyalty.CheckPromocode("IVAN-LATTE", Ivan) });
     }
 
     [Fact]

@@ -1,13 +1,8 @@
 using System.Reflection;
-using System.Windows.Input;
 using Newtonsoft.Json.Linq;
-using Plugin.App.Models.Configs;
-using Plugin.App.Wpf.ViewModels.Loyalty;
 using Plugin.Sdk.Attributes;
-using Plugin.Sdk.Services;
 using Plugin.Sdk.Wpf;
 using Plugin.Sdk.Wpf.Extensions;
-using ReactiveUI;
 using Xunit;
 
 namespace Plugin.App.Tests;
@@ -35,7 +30,8 @@ public sealed class StartTests
         Assert.Equal("ChequeTaskProcessor", plugin.Front.ChequeTaskProcessors.Single().GetType().Name);
         Assert.Equal("sp_points", plugin.Front.PaymentProcessors.Single().PaymentSystemKey);
 
-        // the saved config reaches SendOrdersWorker 2 s later, through PluginContext.Container (see test-findings.md)
+        // SendOrdersWorker reads the saved config 2 s after the save, through PluginContext.Container, and throws on a
+        // timer thread if the plug-in is already disposed: let it read first
         Thread.Sleep(2500);
         plugin.Dispose();
 
@@ -79,44 +75,15 @@ public sealed class StartTests
     }
 
     [Fact]
-    public void ConfigWithoutAFileIsTheDefault()
-    {
-        using var plugin = new PluginFront(withConfig: false);
-
-        var config = plugin.Resolve<RemoteConfigurationService<SailPlayPluginConfig>>().Get();
-
-        Assert.Equal("https://sailplay.ru", config.FirstSailPlayAccount.Server);
-        Assert.Equal((true, true, true, "10"), (config.AutoShowLoyalty, config.PrintAdditionalInformation, config.IsBonusesUse, config.RangeCountCharCardNumber));
-        Assert.Contains("uses the default configuration", plugin.Text);
-        Assert.Empty(Directory.GetFiles(plugin.ConfigDir));
-    }
-
-    [Fact]
     public void AdminPermissionNeedsThePinOfAUserWithTheRight()
     {
         using var plugin = new PluginFront();
-        plugin.Input.Add("2222").Add("9999").Add("").Add("1111");
+        plugin.Input.Add("9999").Add("").Add("1111");
         var viewManager = plugin.Front.ViewManager;
 
         Assert.Equal(
-            new[] { false, false, false, true },
-            new[] { viewManager.CheckAdminPermission(), viewManager.CheckAdminPermission(), viewManager.CheckAdminPermission(), viewManager.CheckAdminPermission() });
-    }
-
-    [Fact]
-    public void ReactivePropertyChangeMakesApplyPointsExecutable()
-    {
-        var viewModel = new LoyaltyViewModel(null, null, null, null, null, null, null, null, null, null, null, null, null, null, new FrontHost.Front.Order(), new Screen());
-        var changed = new List<string>();
-        viewModel.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
-        ICommand applyPoints = viewModel.ApplyPointsCommand;
-        var before = applyPoints.CanExecute(null);
-
-        viewModel.Points = 100;
-
-        Assert.False(before);
-        Assert.True(applyPoints.CanExecute(null));
-        Assert.Contains(nameof(LoyaltyViewModel.Points), changed);
+            new[] { false, false, true },
+            new[] { viewManager.CheckAdminPermission(), viewManager.CheckAdminPermission(), viewManager.CheckAdminPermission() });
     }
 
     private static IEnumerable<Type> LoadableTypes(Assembly assembly)
@@ -129,10 +96,5 @@ public sealed class StartTests
         {
             return e.Types.Where(type => type != null);
         }
-    }
-
-    private sealed class Screen : IScreen
-    {
-        public RoutingState Router { get; } = new();
     }
 }

@@ -5,7 +5,6 @@ using System.Reactive.Disposables;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using Autofac;
-using LazyCache;
 using Plugin.Sdk.Attributes;
 using Plugin.Sdk.Interfaces;
 using Plugin.Sdk.Models;
@@ -145,7 +144,6 @@ namespace Plugin.Sdk
             builder.RegisterInstance(HostContext.Notifications).As<INotificationService>().ExternallyOwned();
             builder.Register(context => context.Resolve<IOperationService>().GetCredentials()).As<ICredentials>().SingleInstance();
             builder.RegisterInstance(_logger).As<ILogger>().ExternallyOwned();
-            builder.Register(context => new CachingService()).As<IAppCache>().SingleInstance();
         }
 
         private static void RegisterSdkServices(ContainerBuilder builder)

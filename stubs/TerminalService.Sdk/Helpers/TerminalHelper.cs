@@ -12,7 +12,7 @@ namespace TerminalService.Sdk.Helpers
         /// <summary>
         /// Ключ номера терминала в кэше
         /// </summary>
-        public const string TerminalNumberKey = "terminal_service.terminal_number";
+        private const string TerminalNumberKey = "terminal_service.terminal_number";
 
         /// <summary>
         /// Номер терминала: из кэша, иначе цифры в конце имени машины (1, если их нет), запомненные в кэше

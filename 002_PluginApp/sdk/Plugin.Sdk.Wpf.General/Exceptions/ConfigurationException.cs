@@ -12,12 +12,6 @@ namespace Plugin.Sdk.Exceptions
         public ConfigurationException(string path, Exception innerException)
             : base($"Configuration file {path} can't be read: {innerException.Message}", innerException)
         {
-            Path = path;
         }
-
-        /// <summary>
-        /// Путь к файлу
-        /// </summary>
-        public string Path { get; }
     }
 }

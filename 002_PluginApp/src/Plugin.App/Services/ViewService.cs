@@ -81,7 +81,6 @@ namespace Plugin.App.Services
         {
             TagsEditViewModel viewModel = null;
             ShowWindow(screen => viewModel = Resolve<TagsEditViewModel>(
-                new TypedParameter(typeof(IViewManager), viewManager),
                 new NamedParameter("phone", phone),
                 new NamedParameter("card", card),
                 new TypedParameter(typeof(IScreen), screen)));

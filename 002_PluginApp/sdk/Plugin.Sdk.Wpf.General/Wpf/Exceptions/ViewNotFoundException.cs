@@ -11,12 +11,6 @@ namespace Plugin.Sdk.Wpf.Exceptions
         public ViewNotFoundException(Type viewModelType)
             : base($"No view (IViewFor<{viewModelType.Name}>) is found for {viewModelType.FullName}")
         {
-            ViewModelType = viewModelType;
         }
-
-        /// <summary>
-        /// Тип модели представления
-        /// </summary>
-        public Type ViewModelType { get; }
     }
 }

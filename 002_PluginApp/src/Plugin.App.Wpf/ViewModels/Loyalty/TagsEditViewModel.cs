@@ -17,7 +17,6 @@ namespace Plugin.App.Wpf.ViewModels.Loyalty
     using Plugin.Sdk.Wpf.ViewModels;
     using ReactiveUI;
     using ReactiveUI.Fody.Helpers;
-    using Resto.Front.Api.UI;
     using Serilog;
 
     /// <summary>
@@ -38,7 +37,6 @@ namespace Plugin.App.Wpf.ViewModels.Loyalty
             ISailPlayUserService sailPlayUserService,
             IUserClient userClient,
             IDialogService dialogService,
-            IViewManager viewManager,
             string phone,
             string card,
             IScreen screen)
@@ -49,7 +47,6 @@ namespace Plugin.App.Wpf.ViewModels.Loyalty
             _dialogService = dialogService;
             _phone = phone;
             _card = card;
-            ViewManager = viewManager;
             HostScreen = screen;
             Tags = new ObservableCollection<TagModel>();
             SelectedTags = new ObservableCollection<TagModel>();
@@ -84,7 +81,6 @@ namespace Plugin.App.Wpf.ViewModels.Loyalty
         public Dispatcher Dispatcher => (HostScreen as AppRouterScreen)?.View.Dispatcher;
         public string UrlPathSegment => "TagsEditView";
         public IScreen HostScreen { get; }
-        public IViewManager ViewManager { get; }
         public ReactiveCommand<Unit, Unit> LoadCommand { get; }
         public ReactiveCommand<Unit, Unit> SaveCommand { get; }
         public ReactiveCommand<Unit, Unit> CancelCommand { get; }
