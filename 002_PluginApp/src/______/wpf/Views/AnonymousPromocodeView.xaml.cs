@@ -1,5 +1,6 @@
 using System;
 using System.Reactive.Disposables;
+using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using Plugin.App.Wpf.ViewModels;
@@ -23,7 +24,8 @@ namespace Plugin.App.Wpf.Views
             {
                 this.OneWayBind(ViewModel, vm => vm.OrderCoupon, v => v.OrderCouponText.Text).DisposeWith(disposable);
                 this.Bind(ViewModel, vm => vm.Promocode, v => v.PromocodeInput.Text).DisposeWith(disposable);
-                this.OneWayBind(ViewModel, vm => vm.PromoCodeStatusText, v => v.PromocodeStatusText.Text).DisposeWith(disposable);
+                this.WhenAnyValue(v => v.ViewModel.PromoCodeStatusText).ObserveOn(RxApp.MainThreadScheduler)
+                    .BindTo(this, v => v.PromocodeStatusText.Text).DisposeWith(disposable);
                 this.WhenAnyValue(v => v.ViewModel.PromocodeState)
                     .Subscribe(state => PromocodeStatusText.SetResourceReference(TextBlock.ForegroundProperty,
                         state == StatusPanelState.Hidden ? "ForegroundBrush" : state + "Brush"))

@@ -1,4 +1,5 @@
 using System.Reactive.Disposables;
+using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using Plugin.Sdk.Wpf.Services;
@@ -23,7 +24,8 @@ namespace Plugin.App.Wpf.Views
             
             this.WhenActivated(disposable =>
             {
-                this.Bind(ViewModel, x => x.BirthDate, x => x.BirthDateInput.Text).DisposeWith(disposable);
+                this.Bind(ViewModel, x => x.BirthDate, x => x.BirthDateInput.Text,
+                    Observable.FromEventPattern<RoutedEventHandler, RoutedEventArgs>(h => BirthDateInput.LostFocus += h, h => BirthDateInput.LostFocus -= h)).DisposeWith(disposable);
                 this.Bind(ViewModel, x => x.FirstName, x => x.FirstNameInput.Text).DisposeWith(disposable);
                 this.Bind(ViewModel, x => x.LastName, x => x.LastNameInput.Text).DisposeWith(disposable);
                 this.Bind(ViewModel, x => x.MiddleName, x => x.MiddleNameInput.Text).DisposeWith(disposable);

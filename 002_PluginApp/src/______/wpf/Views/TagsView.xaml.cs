@@ -1,5 +1,6 @@
 using System;
 using System.Reactive.Disposables;
+using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using Plugin.App.Wpf.ViewModels.Loyalty;
@@ -20,7 +21,8 @@ namespace Plugin.App.Wpf.Views
 
             this.WhenActivated(disposable =>
             {
-                this.OneWayBind(ViewModel, vm => vm.Tags, v => v.TagsList.ItemsSource).DisposeWith(disposable);
+                this.WhenAnyValue(v => v.ViewModel.Tags).ObserveOn(RxApp.MainThreadScheduler)
+                    .BindTo(this, v => v.TagsList.ItemsSource).DisposeWith(disposable);
                 this.BindCommand(ViewModel, vm => vm.OpenTagsEditCommand, v => v.OpenTagsEditButton).DisposeWith(disposable);
                 ViewModel.LoadTagsCommand.Execute().Subscribe();
             });
