@@ -1,6 +1,4 @@
 // Stand-in for the Clients.Payload client: the payload to store and how long to keep it.
-using Newtonsoft.Json;
-
 namespace Clients.Payload.Models
 {
     public class SetPayloadModel
@@ -8,13 +6,11 @@ namespace Clients.Payload.Models
         /// <summary>
         /// How long the payload is kept, in minutes
         /// </summary>
-        [JsonProperty("expiration")]
         public int Expiration { get; set; }
 
         /// <summary>
         /// The payload (written as JSON)
         /// </summary>
-        [JsonProperty("payload")]
         public object Payload { get; set; }
     }
 }
