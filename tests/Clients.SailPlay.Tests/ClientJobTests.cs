@@ -3,6 +3,7 @@ using Clients.SailPlay.Enums;
 using Clients.SailPlay.Models;
 using Clients.SailPlay.Params;
 using LazyCache;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using RestSharp;
 using Serilog.Core;
@@ -110,6 +111,8 @@ public sealed class ClientJobTests(SailPlayServerFixture server)
         Assert.Equal(before - 100 + 20, afterPurchase);
         Assert.Equal("T-1", deleted.OrderNum);
         Assert.Equal(before, users.GetUserInfo(Phone("79990000002")).Data.Points.Total);
+        Assert.Equal("""["cart","discount_points_writeoff","birth_date"]""",
+            JsonConvert.SerializeObject(new Enum[] { CalcParam.Cart, CreatePurchaseParam.DiscountPointsWriteoff, UpdateUserParam.BirthDate }));
     }
 
     [Fact]
