@@ -178,6 +178,7 @@ public sealed class OrderJobTests : IDisposable
         Assert.Equal((order.Id.ToString(), "1", 100, "SALE10"), (purchase.OrderNum, purchase.UserId, purchase.Writeoff, purchase.Promocodes.Single()));
         Assert.Equal(new[] { "P-001 x2", "P-004 x1", CommentProduct + " x1" }, purchase.Positions.Select(p => $"{p.Sku} x{p.Quantity:0}"));
         Assert.Equal("True", order.ExternalData[$"CheckSent-{order.Id}"]);
+        Assert.Contains("close_date_time", plugin.Text);
     }
 
     [Fact]
@@ -261,6 +262,7 @@ public sealed class OrderJobTests : IDisposable
         var missingOrder = plugin.Task("guest_checkin", $$"""{"order_id":"{{Guid.Empty}}","guest_phone":"{{Ivan}}"}""");
         var noGuest = plugin.Task("guest_checkin", """{"order_id":"$order"}""");
         var unknownGuest = plugin.Task("guest_checkin", """{"order_id":"$order","guest_phone":"79995550000"}""");
+        var missingWriteOff = plugin.Task("write_off_points", $$"""{"order_id":"{{Guid.Empty}}","bonuses_spend":50}""");
 
         Assert.Equal(plugin.Front.Clients.Single().Id, order.CustomerIds.Single());
         var checkinResult = JObject.Parse(checkin.Result);
@@ -269,8 +271,9 @@ public sealed class OrderJobTests : IDisposable
         Assert.Equal(("Completed", 125m, "В таске списания запрошено большее количество бонусов (1000) чем доступно (125)"),
             (tooMany.Status, (decimal)writeOff["bonuses_spend"], (string)writeOff["message"]));
         Assert.Equal(
-            new[] { $"Failed: Order {Guid.Empty} not found", "Failed: Информация о госте не была передана, чекин не будет выполнен", "Failed: Не удалось получить информацию о госте, чекин не будет выполнен" },
-            new[] { missingOrder, noGuest, unknownGuest }.Select(task => $"{task.Status}: {JObject.Parse(task.Result)["error_message"]}"));
+            new[] { $"Failed: Order {Guid.Empty} not found", "Failed: Информация о госте не была передана, чекин не будет выполнен", "Failed: Не удалось получить информацию о госте, чекин не будет выполнен",
+                $"Failed: Order {Guid.Empty} not found" },
+            new[] { missingOrder, noGuest, unknownGuest, missingWriteOff }.Select(task => $"{task.Status}: {JObject.Parse(task.Result)["error_message"]}"));
     }
 
     [Fact]

@@ -60,6 +60,7 @@ public sealed class RuleTests : IDisposable
 
         Assert.Equal(new Dictionary<Guid, decimal> { [latte.Id] = 50, [espresso.Id] = 50 }, orders.GetPointToOrders(100));
         Assert.Equal(new Dictionary<Guid, decimal> { [latte.Id] = 200, [espresso.Id] = 150 }, orders.GetPointToOrders(350));
+        Assert.Equal(new Dictionary<Guid, decimal> { [latte.Id] = 250, [espresso.Id] = 150 }, orders.GetPointToOrders(420));
     }
 
     [Fact]
@@ -147,9 +148,13 @@ public sealed class RuleTests : IDisposable
 
         Assert.All(children, child => Assert.True(orders.IsSplitOrder(child, null)));
         Assert.Equal(children.Select(child => child.Id), orders.GetOrders(children[1].Id).Select(order => order.Id));
+        Assert.Equal(new[] { plain.Id }, orders.GetOrders(plain.Id).Select(order => order.Id));
         Assert.False(orders.IsSplitOrder(plain, null));
         Assert.Equal(unknownParent, orphan.GetParentId(plugin.Resolve<ISafeExternalDataService>(), plugin.Resolve<ILocalCacheService>()));
         Assert.False(orders.IsSplitOrder(orphan, null));
+        var loyalty = plugin.Resolve<ILoyaltySailPlayService>();
+        loyalty.AddProvisionalPoints(50, orphan);
+        Assert.Equal(0m, loyalty.GetProvisionalPoints(orphan));
         Assert.Equal(parent.Id, children[0].GetParentId(null, plugin.Resolve<ILocalCacheService>()));
     }
 }

@@ -78,12 +78,12 @@ public sealed class StartTests
     public void AdminPermissionNeedsThePinOfAUserWithTheRight()
     {
         using var plugin = new PluginFront();
-        plugin.Input.Add("9999").Add("").Add("1111");
+        plugin.Input.Add("9999").Add("").Add("1111").Add("0111", () => plugin.Front.Users[0].Pin = "0111");
         var viewManager = plugin.Front.ViewManager;
 
         Assert.Equal(
-            new[] { false, false, true },
-            new[] { viewManager.CheckAdminPermission(), viewManager.CheckAdminPermission(), viewManager.CheckAdminPermission() });
+            new[] { false, false, true, true },
+            new[] { viewManager.CheckAdminPermission(), viewManager.CheckAdminPermission(), viewManager.CheckAdminPermission(), viewManager.CheckAdminPermission() });
     }
 
     private static IEnumerable<Type> LoadableTypes(Assembly assembly)

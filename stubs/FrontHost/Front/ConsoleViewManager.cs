@@ -21,7 +21,7 @@ namespace FrontHost.Front
         }
 
         /// <summary>
-        /// Digits come back as a number (a PIN), anything else as a card track, an empty line as cancelled.
+        /// The line comes back as text where text is asked for (a PIN), else as a card track; an empty line as cancelled.
         /// </summary>
         public InputDialogResult ShowInputDialog(string title, InputDialogTypes types)
         {
@@ -31,7 +31,7 @@ namespace FrontHost.Front
                 return null;
             }
 
-            return int.TryParse(answer, out var number) ? new NumberInputDialogResult { Number = number } : new CardInputDialogResult { FullCardTrack = answer };
+            return types.HasFlag(InputDialogTypes.String) ? new StringInputDialogResult { Result = answer } : new CardInputDialogResult { FullCardTrack = answer };
         }
     }
 

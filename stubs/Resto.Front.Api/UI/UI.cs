@@ -26,7 +26,7 @@ namespace Resto.Front.Api.UI
     [Flags]
     public enum InputDialogTypes
     {
-        Number = 1,
+        String = 1,
         Card = 2
     }
 
@@ -37,9 +37,9 @@ namespace Resto.Front.Api.UI
     {
     }
 
-    public sealed class NumberInputDialogResult : InputDialogResult
+    public sealed class StringInputDialogResult : InputDialogResult
     {
-        public int Number { get; set; }
+        public string Result { get; set; }
     }
 
     public sealed class CardInputDialogResult : InputDialogResult

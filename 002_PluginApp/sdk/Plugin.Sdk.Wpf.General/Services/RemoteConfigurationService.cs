@@ -74,7 +74,7 @@ namespace Plugin.Sdk.Services
         public void Save(T config)
         {
             var path = GetPath(ConfigFileName);
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path)));
             File.WriteAllText(path, JsonConvert.SerializeObject(config, Formatting.Indented));
             _config = config;
             _logger.Information("Configuration saved to {Path}", path);

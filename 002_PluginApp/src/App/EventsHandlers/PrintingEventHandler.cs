@@ -145,7 +145,7 @@ namespace Plugin.App.EventsHandlers
                     new XAttribute("right", calc.Cart.TotalPoints.ToString())
                 ));
             }
-            else
+            else if (order.CustomerIds.FirstOrDefault() == default)
             {
                 var terminalNumber = _appCache.GetTerminalNumber().ToString().PadLeft(4, '0');
                 var orderIdNumeric = order.Number.ToString()

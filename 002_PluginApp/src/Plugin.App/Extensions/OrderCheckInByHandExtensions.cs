@@ -34,7 +34,7 @@ namespace Plugin.App.Extensions
             }
             catch (Exception exception)
             {
-                logger.Information("Failed to add external data about the CheckInByHand attribute to the order [Number], error: {ErrorMessage}", order.Number, exception.Message);
+                logger.Error("Failed to add external data about the CheckInByHand attribute to the order [{Number}], error: {ErrorMessage}", order.Number, exception.Message);
             }
         }
 

@@ -122,21 +122,28 @@ namespace Plugin.App.EventsHandlers
         /// </summary>
         private void OnWriteOff(TerminalTask<WriteOffPayload> task)
         {
-            var order = _operationService.GetOrderById(task.Payload.OrderId);
-            if (order == null)
+            try
             {
-                SendTaskFailedWithLog(task.Id, task.Method, $"Не удалось найти заказ по Id:{task.Payload.OrderId}");
-                return;
-            }
+                var order = _operationService.GetOrderById(task.Payload.OrderId);
+                if (order == null)
+                {
+                    SendTaskFailedWithLog(task.Id, task.Method, $"Не удалось найти заказ по Id:{task.Payload.OrderId}");
+                    return;
+                }
 
-            if (!(task.Payload.IsBonusesSpendMax || !(task.Payload.BonusesSpend <= 0)))
+                if (!(task.Payload.IsBonusesSpendMax || !(task.Payload.BonusesSpend <= 0)))
+                {
+                    SendTaskFailedWithLog(task.Id, task.Method, $"В теле запроса не было информации о списании");
+                    return;
+                }
+
+                var result = ApplyWriteOff(order, task.Payload.BonusesSpend, task.Payload.IsBonusesSpendMax);
+                _terminalService.TaskCompleteAsync(task.Id, TerminalTaskStatus.Completed, result);
+            }
+            catch (Exception ex)
             {
-                SendTaskFailedWithLog(task.Id, task.Method, $"В теле запроса не было информации о списании");
-                return;
+                SendTaskFailedWithLog(task.Id, task.Method, ex.Message);
             }
-
-            var result = ApplyWriteOff(order, task.Payload.BonusesSpend, task.Payload.IsBonusesSpendMax);
-            _terminalService.TaskCompleteAsync(task.Id, TerminalTaskStatus.Completed, result);
         }
 
         private WriteOffResult ApplyWriteOff(IOrder order, decimal bonusesSpend, bool isBonusesSpendMax) 

@@ -24,12 +24,12 @@ namespace Plugin.Sdk.Wpf.Extensions
             var logger = PluginContext.Container.Resolve<ILogger>();
             var operations = PluginContext.Container.Resolve<IOperationService>();
 
-            var input = viewManager.ShowInputDialog("Введите пин-код администратора", InputDialogTypes.Number | InputDialogTypes.Card);
+            var input = viewManager.ShowInputDialog("Введите пин-код администратора", InputDialogTypes.String | InputDialogTypes.Card);
             string pinCode;
             switch (input)
             {
-                case NumberInputDialogResult number:
-                    pinCode = number.Number.ToString();
+                case StringInputDialogResult text:
+                    pinCode = text.Result;
                     break;
                 case CardInputDialogResult card:
                     pinCode = card.FullCardTrack;

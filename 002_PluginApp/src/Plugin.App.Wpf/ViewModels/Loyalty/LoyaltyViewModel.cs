@@ -659,6 +659,11 @@ namespace Plugin.App.Wpf.ViewModels.Loyalty
             catch (Exception ex)
             {
                 _logger.Error(ex, ex.Message);
+                Dispatcher.Invoke(() =>
+                {
+                    PromoCodeStatusText = $"Неудалось добавить промокод: {ex.Message}";
+                    PromocodeState = StatusPanelState.Error;
+                });
             }
         }
 
@@ -705,6 +710,7 @@ namespace Plugin.App.Wpf.ViewModels.Loyalty
                     OrderCoupon = coupon;
                     MaxPoints = pointsMax;
                     Points = MaxPoints;
+                    AppliedPoints = 0;
                 });
             }
             catch (Exception ex)

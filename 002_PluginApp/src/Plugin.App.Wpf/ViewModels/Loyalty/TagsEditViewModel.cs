@@ -167,6 +167,7 @@ namespace Plugin.App.Wpf.ViewModels.Loyalty
             catch (Exception ex)
             {
                 _logger.Error(ex, ex.Message);
+                _dialogService.ShowNotification("Ошибка", "Не удалось сохранить теги гостя.", "Назад");
             }
         }
 

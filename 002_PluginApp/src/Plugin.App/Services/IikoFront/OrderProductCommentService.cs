@@ -53,7 +53,7 @@ namespace Plugin.App.Services.IikoFront
                                 ? _sailPlayUserService.GetTags(userData.OriginUserId)?.Select(x => x.TagValue)
                                 : _sailPlayUserService.GetTagsByPhone(userData.Phone)?.Select(x => x.TagValue);
 
-                var comment = string.Join(delimeter, phone);
+                var comment = phone == null ? null : string.Join(delimeter, phone);
 
                 if (string.IsNullOrEmpty(comment))
                 {

@@ -19,7 +19,7 @@ namespace Plugin.App.Services.SailPlay
         [JsonProperty(PropertyName = "open_date_time")]
         public DateTime OpenDateTime { get; set; }
 
-        [JsonProperty(PropertyName = "close_sate_time", NullValueHandling = NullValueHandling.Ignore)]
+        [JsonProperty(PropertyName = "close_date_time", NullValueHandling = NullValueHandling.Ignore)]
         public DateTime? CloseDateTime { get; set; }
 
         [JsonProperty(PropertyName = "cashier_id")]

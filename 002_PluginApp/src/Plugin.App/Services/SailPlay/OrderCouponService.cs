@@ -87,7 +87,7 @@ namespace Plugin.App.Services.SailPlay
                 coupons.AddRange(couponCache.GetObjectFromJson<List<string>>());
             }
 
-            return coupons;
+            return coupons.Distinct().ToList();
         }
 
         public void DeleteCoupon(IOrder order, IOperationService operationService)

@@ -224,6 +224,7 @@ namespace Plugin.App.Wpf.ViewModels
                         catch (Exception e)
                         {
                             _logger.Error(e, e.Message);
+                            _dialogService.ShowNotification("Ошибка", $"Не удалось сохранить настройки: {e.Message}", "Назад");
                         }
                     }
                     else

@@ -48,11 +48,11 @@ namespace Plugin.App.Extensions
                 }
                 foreach (var order in orders.Where(q => initValues.ContainsKey(q.Id)))
                 {
-                    if (averagePoint >= order.ResultSum)
+                    if (initValues[order.Id] + averagePoint >= order.ResultSum)
                     {
                         finalValues.Add(order.Id, order.ResultSum);
+                        fullPoint -= order.ResultSum - initValues[order.Id];
                         initValues.Remove(order.Id);
-                        fullPoint -= order.ResultSum;
                     }
                     else
                     {

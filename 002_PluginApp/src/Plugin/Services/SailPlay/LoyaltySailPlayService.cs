@@ -124,9 +124,8 @@ namespace Plugin.App.Services.SailPlay
                 {
                     points = points > maxPoints ? maxPoints : points;
                     var parentId = GetParentId(order);
-                    if (parentId != null)
+                    if (parentId != null && _localCache.Get<SailPlayOrder>("order", parentId.Value) is { } ordersData)
                     {
-                        var ordersData = _localCache.Get<SailPlayOrder>("order", parentId.Value);
                         var orders = _operationService.GetOrders()
                             .Where(entity => ordersData.ChildOrderIds.Contains(entity.Id)).ToList();
                         foreach (var value in orders.GetPointToOrders(points))
@@ -379,6 +378,11 @@ namespace Plugin.App.Services.SailPlay
             if (parentId == null)
             {
                 order = _operationService.TryGetOrderById(order.Id);
+                if (order == null)
+                {
+                    return null;
+                }
+
                 purchaseParam.Add(CreatePurchaseParam.DiscountPointsWriteoff, (int)_paymentService.GetPointsCount(order));
                 purchaseParam.Add(CreatePurchaseParam.OrderNum, OrderNumSailPlayHelper.GetOrderNum(order));
                 purchaseParam.Add(CreatePurchaseParam.Promocodes, _orderCouponService.GetCoupons(order).ToArray());

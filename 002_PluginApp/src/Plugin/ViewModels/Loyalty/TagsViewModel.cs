@@ -49,7 +49,7 @@ namespace Plugin.App.Wpf.ViewModels.Loyalty
             _order = order;
             _phone = phone;
             _card = card;
-            _card = string.Empty;
+            Card = card;
             HostScreen = screen;
             _visibilityChange = visibilityChange;
 
@@ -111,9 +111,9 @@ namespace Plugin.App.Wpf.ViewModels.Loyalty
             try
             {
                 if (string.IsNullOrEmpty(Card))
-                    tags = _sailPlayUserService.GetTagsByPhone(_phone)?.ToList();
+                    tags = _sailPlayUserService.GetTagsByPhone(_phone)?.ToList() ?? new List<TagModel>();
                 else
-                    tags = _sailPlayUserService.GetTags(_card)?.ToList();
+                    tags = _sailPlayUserService.GetTags(_card)?.ToList() ?? new List<TagModel>();
                 if (tags.Any())
                     //Добавляем тег для отображения кнопки
                     tags = tags

@@ -68,7 +68,7 @@ namespace Plugin.App.Wpf.ViewModels
             AddModifyToOrderCommand =
                 ReactiveCommand.Create(
                         AddModifyToOrder,
-                        this.WhenAnyValue(x => x.AddedModifyCount, count => count > 0))
+                        this.WhenAnyValue(x => x.AddedModifyCount, x => x.MinModifyCount, (count, min) => count >= min))
                     .DisposeWith(_disposable);
 
             AddedModifyCommand =
@@ -196,7 +196,7 @@ namespace Plugin.App.Wpf.ViewModels
 
         private void SetValue(IGroupModifier groupModifier)
         {
-            AddedModifyCount = 0;
+            AddedModifyCount = groupModifier.Items.Sum(s => s.DefaultAmount);
             MaxModifyCount = groupModifier.MaximumAmount;
             MinModifyCount = groupModifier.MinimumAmount;
             ModifyItems = new ObservableCollectionExtended<ModifyItem>(

@@ -68,6 +68,13 @@ namespace Plugin.App.Wpf.ViewModels
             _order = order;
             ViewManager = viewManager;
 
+            CanSendSmsCodeObservable = this.WhenAnyValue(x => x.Phone, CanSendSmsCode);
+            CanCreateGuestObservable = this.WhenAnyValue(x => x.Phone, x => x.Card, x => x.PinCode, x => x.ReceivedPinCode, CanCreateGuest);
+            CanCreateNewCardObservable = this.WhenAnyValue(x => x.Phone, x => x.Card, x => x.PinCode, x => x.ReceivedPinCode, CanCreateNewCard);
+            CanBackObservable = this
+                .WhenAnyValue(x => x.HostScreen.Router.NavigationStack.Count)
+                .Select(count => count > 0);
+
             SendSmsCodeCommand = ReactiveCommand
                 .CreateFromObservable(SendSmsCodeObservable, CanSendSmsCodeObservable)
                 .DisposeWith(_disposables);

@@ -33,7 +33,7 @@ namespace Plugin.App.Wpf.Views
                 this.OneWayBind(ViewModel, vm => vm.MaxPoints, v => v.MaxPointsText.Text, points => $"Можно списать: {points}").DisposeWith(disposable);
                 this.OneWayBind(ViewModel, vm => vm.AppliedPoints, v => v.AppliedPointsText.Text, points => $"Списано: {points}").DisposeWith(disposable);
                 this.Bind(ViewModel, vm => vm.Points, v => v.PointsInput.Text,
-                    points => points.ToString(), text => decimal.TryParse(text, out var points) ? points : 0).DisposeWith(disposable);
+                    points => points.ToString(), text => decimal.TryParse(text, out var points) ? points : ViewModel.Points).DisposeWith(disposable);
                 this.OneWayBind(ViewModel, vm => vm.PointsStatusText, v => v.PointsStatusText.Text).DisposeWith(disposable);
                 this.WhenAnyValue(v => v.ViewModel.PointsState)
                     .Subscribe(state => PointsStatusText.SetResourceReference(TextBlock.ForegroundProperty,

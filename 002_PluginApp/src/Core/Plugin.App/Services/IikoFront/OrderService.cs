@@ -117,10 +117,14 @@ public class OrderService : IOrderService
 		IReadOnlyList<IOrder> orders = _operationService.GetOrders(suspended: false, anyTimeOrders: false);
 		IOrder order = orders.FirstOrDefault((IOrder entity) => entity.Id.Equals(orderId)) ?? throw new EntityNotFoundException(orderId, "Not found order with id {0}", orderId);
 		Guid.TryParse(_operationService.TryGetOrderExternalDataByKey(order, OrderExtensions._extDataKey), out var result);
-		SailPlayOrder customSailPlayOrder = _localCacheService.Get<SailPlayOrder>("order", result);
+		SailPlayOrder customSailPlayOrder = _localCacheService.Get<SailPlayOrder>("order", result == Guid.Empty ? orderId : result);
 		if (customSailPlayOrder != null && customSailPlayOrder.ChildOrderIds.Any())
 		{
 			list.AddRange(orders.Where((IOrder entity) => customSailPlayOrder.ChildOrderIds.Contains(entity.Id)));
+		}
+		if (!list.Contains(order))
+		{
+			list.Insert(0, order);
 		}
 		return list.ToImmutableList();
 	}

@@ -462,6 +462,7 @@ namespace Plugin.App.Wpf.ViewModels
         public void Dispose()
         {
             _disposables?.Dispose();
+            _globalDisposables?.Dispose();
         }
 
         #endregion
