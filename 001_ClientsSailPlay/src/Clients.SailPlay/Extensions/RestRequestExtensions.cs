@@ -46,7 +46,7 @@ namespace Clients.SailPlay.Extensions
                 throw new ArgumentNullException(nameof(request));
             }
 
-            return request.AddParameterIfNotNull(((Enum)valuePair.Key).GetParamName(), valuePair.Value);
+            return request.AddParameterIfNotNull(valuePair.Key.GetParamName(), valuePair.Value);
         }
 
         /// <summary>
@@ -145,7 +145,7 @@ namespace Clients.SailPlay.Extensions
                 throw new ArgumentNullException(nameof(request));
             }
 
-            if ((int)value == 0)
+            if (value == Gender.None)
             {
                 return request;
             }
