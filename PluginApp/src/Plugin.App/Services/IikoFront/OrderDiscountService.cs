@@ -65,11 +65,11 @@ public sealed class OrderDiscountService : IOrderDiscountService
 		{
 			return 0m;
 		}
-		decimal num = calc.Cart.Positions.Sum((PurchaseCartPosition i) => i.Price);
-		decimal num2 = calc.Cart.Positions.Sum((PurchaseCartPosition i) => i.NewPrice);
-		decimal discountAmount = num - num2;
-		_logger.Information("Old SailPlay cart price for order {Number}:{Id} is: {OldPrice}", order.Number, order.Id, num);
-		_logger.Information("New cart price from SailPlay: {NewPrice}", num2);
+		decimal oldPrice = calc.Cart.Positions.Sum((PurchaseCartPosition i) => i.Price);
+		decimal newPrice = calc.Cart.Positions.Sum((PurchaseCartPosition i) => i.NewPrice);
+		decimal discountAmount = oldPrice - newPrice;
+		_logger.Information("Old SailPlay cart price for order {Number}:{Id} is: {OldPrice}", order.Number, order.Id, oldPrice);
+		_logger.Information("New cart price from SailPlay: {NewPrice}", newPrice);
 		_logger.Information("Estimated discount amount for substitution in receipt: {Discount}", discountAmount);
 		return discountAmount;
 	}
@@ -165,9 +165,9 @@ public sealed class OrderDiscountService : IOrderDiscountService
 			operationService.ChangeSelectiveDiscount(itemsDiscounts, order, discountType, _credentials);
 			_logger.Information("Для заказа {Number} скидка в размере {Discount} была успешно разбита по позициям", order.Number, discount);
 		}
-		catch (Exception ex2)
+		catch (Exception ex)
 		{
-			_logger.Error(ex2, "При размазывании скидки по продуктам в заказе {Num} произошла ошибка: {ErMsg}", order.Number, ex2.Message);
+			_logger.Error(ex, "При размазывании скидки по продуктам в заказе {Num} произошла ошибка: {ErMsg}", order.Number, ex.Message);
 		}
 	}
 
@@ -176,9 +176,7 @@ public sealed class OrderDiscountService : IOrderDiscountService
 		decimal? discount = positions.FirstOrDefault((PurchaseCartPosition x) => x.Num == sailPlayId)?.Discount;
 		if (discount.HasValue)
 		{
-			decimal? num = discount;
-			decimal num2 = 0m;
-			if (num.GetValueOrDefault() > num2 && num.HasValue)
+			if (discount > 0m)
 			{
 				return discount.Value;
 			}
@@ -213,10 +211,10 @@ public sealed class OrderDiscountService : IOrderDiscountService
 		}
 		else if (item is IOrderServiceItem orderServiceItem)
 		{
-			decimal num = CheckDiscountInSailPlayCart(positions, orderServiceItem.GetSailPlayId(), ref errorItemIds);
-			if (num > 0m)
+			decimal itemDiscount = CheckDiscountInSailPlayCart(positions, orderServiceItem.GetSailPlayId(), ref errorItemIds);
+			if (itemDiscount > 0m)
 			{
-				orderDiscounts.Add((orderServiceItem.Id, num));
+				orderDiscounts.Add((orderServiceItem.Id, itemDiscount));
 			}
 		}
 		else
@@ -231,10 +229,10 @@ public sealed class OrderDiscountService : IOrderDiscountService
 
 	private void CollectDiscountsForProductItem(IOrderProductItem productItem, ReadOnlyCollection<PurchaseCartPosition> positions, ref List<(Guid Key, decimal Value)> orderDiscounts, ref List<string> errorItemIds)
 	{
-		decimal num = CheckDiscountInSailPlayCart(positions, productItem.GetSailPlayId(), ref errorItemIds);
-		if (num > 0m)
+		decimal itemDiscount = CheckDiscountInSailPlayCart(positions, productItem.GetSailPlayId(), ref errorItemIds);
+		if (itemDiscount > 0m)
 		{
-			orderDiscounts.Add((productItem.Id, num));
+			orderDiscounts.Add((productItem.Id, itemDiscount));
 		}
 		CollectDiscountsForModifierItems(productItem.AssignedModifiers, productItem.Id, positions, ref orderDiscounts, ref errorItemIds);
 	}
@@ -251,10 +249,10 @@ public sealed class OrderDiscountService : IOrderDiscountService
 
 	private void CollectDiscountsForItemComponent(IOrderCompoundItemComponent itemComponent, Guid parentItemId, ReadOnlyCollection<PurchaseCartPosition> positions, ref List<(Guid Key, decimal Value)> orderDiscounts, ref List<string> errorItemIds)
 	{
-		decimal num = CheckDiscountInSailPlayCart(positions, itemComponent.GetSailPlayId(parentItemId), ref errorItemIds);
-		if (num > 0m)
+		decimal itemDiscount = CheckDiscountInSailPlayCart(positions, itemComponent.GetSailPlayId(parentItemId), ref errorItemIds);
+		if (itemDiscount > 0m)
 		{
-			orderDiscounts.Add((itemComponent.Id, num));
+			orderDiscounts.Add((itemComponent.Id, itemDiscount));
 		}
 		CollectDiscountsForModifierItems(itemComponent.Modifiers, parentItemId, positions, ref orderDiscounts, ref errorItemIds);
 	}
@@ -267,10 +265,10 @@ public sealed class OrderDiscountService : IOrderDiscountService
 		}
 		foreach (IOrderModifierItem modifier in modifiers)
 		{
-			decimal num = CheckDiscountInSailPlayCart(positions, modifier.GetSailPlayId(parentItemId), ref errorItemIds);
-			if (num > 0m)
+			decimal itemDiscount = CheckDiscountInSailPlayCart(positions, modifier.GetSailPlayId(parentItemId), ref errorItemIds);
+			if (itemDiscount > 0m)
 			{
-				orderDiscounts.Add((modifier.Id, num));
+				orderDiscounts.Add((modifier.Id, itemDiscount));
 			}
 		}
 	}

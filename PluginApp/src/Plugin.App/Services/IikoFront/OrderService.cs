@@ -70,9 +70,9 @@ public class OrderService : IOrderService
 	{
 		try
 		{
-			List<IOrder> list = _operationService.GetOrders(suspended: false, anyTimeOrders: false).Where((IOrder order) => args.Item2.Contains(order.Id)).ToList();
+			List<IOrder> childOrders = _operationService.GetOrders(suspended: false, anyTimeOrders: false).Where((IOrder order) => args.ChildOrderIds.Contains(order.Id)).ToList();
 			decimal parentPoints = _loyaltySailPlayService.GetParentProvisionalPoints(args.Order.Id);
-			SailPlayOrder order2 = new SailPlayOrder
+			SailPlayOrder sailPlayOrder = new SailPlayOrder
 			{
 				ParentOrderId = args.Order.Id,
 				ChildOrderIds = args.ChildOrderIds,
@@ -82,24 +82,24 @@ public class OrderService : IOrderService
 				SailPlayOrderNumber = OrderNumSailPlayHelper.GetOrderNum(args.Order),
 				Attributes = new OrderAttributes
 				{
-					ChildOrders = string.Join(",", list.Select((IOrder o) => $"{o.Number}:{o.Id}")),
+					ChildOrders = string.Join(",", childOrders.Select((IOrder o) => $"{o.Number}:{o.Id}")),
 					IsOrderSplit = true
 				}
 			};
-			Dictionary<Guid, decimal> pointToOrders = list.GetPointToOrders(parentPoints);
-			foreach (IOrder item in list)
+			Dictionary<Guid, decimal> pointToOrders = childOrders.GetPointToOrders(parentPoints);
+			foreach (IOrder item in childOrders)
 			{
-				_externalDataService.SafeSetExternalData(OrderExtensions._extDataKey, order2.ParentOrderId.ToString(), item, false, _credentials);
-				_localCacheService.Insert(OrderExtensions._extDataKey, order2.ParentOrderId, item.Id);
+				_externalDataService.SafeSetExternalData(OrderExtensions._extDataKey, sailPlayOrder.ParentOrderId.ToString(), item, false, _credentials);
+				_localCacheService.Insert(OrderExtensions._extDataKey, sailPlayOrder.ParentOrderId, item.Id);
 				decimal points = pointToOrders[item.Id];
 				if (points > 0m)
 				{
 					_loyaltySailPlayService.AddProvisionalPoints(points, item, true);
 				}
 			}
-			_localCacheService.Insert("order", order2, args.Order.Id);
+			_localCacheService.Insert("order", sailPlayOrder, args.Order.Id);
 			RxEventHandler.OrderSplitHandler.OnNext(args.Order);
-			_logger?.Information("[{Method}] Order [{Num}/{Id}] is split to {OrderCount} orders:\r\n{@AbstractOrder}", "OrderSplitHandler", args.Order.Number, args.Order.Id, args.ChildOrderIds.Length, order2);
+			_logger?.Information("[{Method}] Order [{Num}/{Id}] is split to {OrderCount} orders:\r\n{@AbstractOrder}", "OrderSplitHandler", args.Order.Number, args.Order.Id, args.ChildOrderIds.Length, sailPlayOrder);
 		}
 		catch (Exception ex)
 		{
@@ -116,8 +116,8 @@ public class OrderService : IOrderService
 		List<IOrder> list = new List<IOrder>();
 		IReadOnlyList<IOrder> orders = _operationService.GetOrders(suspended: false, anyTimeOrders: false);
 		IOrder order = orders.FirstOrDefault((IOrder entity) => entity.Id.Equals(orderId)) ?? throw new EntityNotFoundException(orderId, "Not found order with id {0}", orderId);
-		Guid.TryParse(_operationService.TryGetOrderExternalDataByKey(order, OrderExtensions._extDataKey), out var result);
-		SailPlayOrder customSailPlayOrder = _localCacheService.Get<SailPlayOrder>("order", result == Guid.Empty ? orderId : result);
+		Guid.TryParse(_operationService.TryGetOrderExternalDataByKey(order, OrderExtensions._extDataKey), out var parentOrderId);
+		SailPlayOrder customSailPlayOrder = _localCacheService.Get<SailPlayOrder>("order", parentOrderId == Guid.Empty ? orderId : parentOrderId);
 		if (customSailPlayOrder != null && customSailPlayOrder.ChildOrderIds.Any())
 		{
 			list.AddRange(orders.Where((IOrder entity) => customSailPlayOrder.ChildOrderIds.Contains(entity.Id)));
@@ -138,16 +138,16 @@ public class OrderService : IOrderService
 	{
 		operationService = operationService ?? _operationService;
 		Guid? parentId = order.GetParentId(_externalDataService, _localCacheService);
-		bool num;
+		bool isSplit;
 		if (parentId.HasValue)
 		{
-			SailPlayOrder order2 = _localCacheService.Get<SailPlayOrder>("order", parentId.Value);
-			num = order2 != null && order2.ChildOrderIds.Any();
+			SailPlayOrder sailPlayOrder = _localCacheService.Get<SailPlayOrder>("order", parentId.Value);
+			isSplit = sailPlayOrder != null && sailPlayOrder.ChildOrderIds.Any();
 		}
 		else
 		{
-			num = false;
+			isSplit = false;
 		}
-		return num;
+		return isSplit;
 	}
 }
