@@ -6,7 +6,7 @@ namespace Plugin.App.Extensions
     {
         public static bool HasGuest(this QuickCheckinData quickCheckin)
         {
-            return !string.IsNullOrEmpty(quickCheckin?.GuestInfo?.PhoneNumber) || !string.IsNullOrEmpty(quickCheckin?.GuestInfo?.CodeNumber);
+            return !string.IsNullOrEmpty(quickCheckin?.GuestInfo?.PhoneNumber) || !string.IsNullOrEmpty(quickCheckin?.GuestInfo?.CardNumber);
         }
 
         public static bool HasPromocode(this QuickCheckinData quickCheckin)

@@ -17,6 +17,6 @@ namespace Plugin.App.Models.SailPlay
         /// Номер карты лояльности
         /// </summary>
         [JsonProperty("c_n")]
-        public string CodeNumber { get; set; }
+        public string CardNumber { get; set; }
     }
 }

@@ -49,11 +49,11 @@ namespace Plugin.App.Services.IikoFront
                 }
 
                 const string delimeter = ",";
-                var phone = string.IsNullOrEmpty(userData.Phone)
+                var tagValues = string.IsNullOrEmpty(userData.Phone)
                                 ? _sailPlayUserService.GetTags(userData.OriginUserId)?.Select(x => x.TagValue)
                                 : _sailPlayUserService.GetTagsByPhone(userData.Phone)?.Select(x => x.TagValue);
 
-                var comment = phone == null ? null : string.Join(delimeter, phone);
+                var comment = tagValues == null ? null : string.Join(delimeter, tagValues);
 
                 if (string.IsNullOrEmpty(comment))
                 {

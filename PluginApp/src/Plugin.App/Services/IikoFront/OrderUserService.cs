@@ -254,19 +254,19 @@ namespace Plugin.App.Services.IikoFront
         /// <param name="os">Сервис работы с iiko</param>
         /// <param name="order">Заказ</param>
         /// <param name="client">Клиент iiko</param>
-        /// <param name="_credentials">Учетные данные сотрудника</param>
-        private void SafeAddClientToOrder(IOperationService os, IOrder order, IClient client, ICredentials _credentials)
+        /// <param name="credentials">Учетные данные сотрудника</param>
+        private void SafeAddClientToOrder(IOperationService os, IOrder order, IClient client, ICredentials credentials)
         {
             try
             {
-                os.AddClientToOrder(order, client, _credentials);
+                os.AddClientToOrder(order, client, credentials);
             }
             catch (EntityAlreadyInUseException)
             {
                 _operationService.TryEditCurrentOrder(
                     args =>
                     {
-                        args.operationService.AddClientToOrder(args.order, client, _credentials);
+                        args.operationService.AddClientToOrder(args.order, client, credentials);
                     });
             }
         }

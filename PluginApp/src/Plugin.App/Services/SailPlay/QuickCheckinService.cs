@@ -178,7 +178,7 @@ namespace Plugin.App.Services.SailPlay
             } 
             else
             {
-                userData = _sailPlayUserService.GetUserData(quickCheckin.GuestInfo.CodeNumber);
+                userData = _sailPlayUserService.GetUserData(quickCheckin.GuestInfo.CardNumber);
             }
                 
             if (userData != null && userData.Status == Clients.SailPlay.Enums.ResponceStatus.Ok)

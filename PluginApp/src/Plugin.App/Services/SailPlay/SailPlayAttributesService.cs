@@ -67,7 +67,7 @@ namespace Plugin.App.Services.SailPlay
         {
             if (order is IDeliveryOrder deliveryOrder)
             {
-                var attributes = new OrderAttributes
+                return new OrderAttributes
                 {
                     PaymentMethod = PaymentMethod(deliveryOrder.Payments),
                     DeliveryType = deliveryOrder.OrderType?.OrderServiceType.ToString() ?? "Delivery",
@@ -88,8 +88,6 @@ namespace Plugin.App.Services.SailPlay
                     CheckInByHand = GetCheckInByHand(order)
                     
                 };
-
-                return attributes;
             }
 
             return new OrderAttributes
@@ -118,7 +116,7 @@ namespace Plugin.App.Services.SailPlay
         {
             if (order is IDeliveryOrder deliveryOrder)
             {
-                var attributes = new OrderAttributes
+                return new OrderAttributes
                 {
                     DeliveryType = deliveryOrder.OrderType?.OrderServiceType.ToString() ?? "Delivery",
                     OpenDateTime = deliveryOrder.OpenTime,
@@ -129,8 +127,6 @@ namespace Plugin.App.Services.SailPlay
                     OrderStatus = Enum.GetName(typeof(OrderStatus), deliveryOrder.Status),
                     CheckInByHand = GetCheckInByHand(order)
                 };
-
-                return attributes;
             }
 
             return new OrderAttributes

@@ -166,7 +166,7 @@ namespace Plugin.App.Services.SailPlay
                 .Concat(GetCategoryTags(TagCategoryName.Visible, false))
                 .ToList();
 
-            return ((IEnumerable<UserTag>)data.Events ?? Enumerable.Empty<UserTag>())
+            return (data.Events ?? Enumerable.Empty<UserTag>())
                 .Select(item => categoryTags.FirstOrDefault(tag => tag.TagValue == item.Name))
                 .Where(tag => tag != null)
                 .Distinct(new TagModelValueComparer())
