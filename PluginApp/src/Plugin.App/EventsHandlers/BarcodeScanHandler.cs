@@ -1,4 +1,5 @@
 using Autofac;
+using Clients.SailPlay.Enums;
 using Plugin.App.Extensions;
 using Plugin.App.Interfaces;
 using Plugin.Sdk.Attributes;
@@ -100,7 +101,7 @@ namespace Plugin.App.EventsHandlers
                         arg.viewManager.ChangeProgressBarMessage("Получение информации о пользователе через номер телефона.");
                         user = _sailPlayUserService.GetUserDataByPhone(arg.barcode);
                     }
-                    else if (new CardNumberValidator().Validate(arg.barcode).IsValid && (user == null || user.Status != 0))
+                    else if (new CardNumberValidator().Validate(arg.barcode).IsValid && (user == null || user.Status != ResponceStatus.Ok))
                     {
                         arg.viewManager.ChangeProgressBarMessage("Получение информации о пользователе через номер карты.");
                         user = _sailPlayUserService.GetUserData(arg.barcode);
@@ -111,7 +112,7 @@ namespace Plugin.App.EventsHandlers
                         return false;
                     }
 
-                    if (user == null || user.Status != 0)
+                    if (user == null || user.Status != ResponceStatus.Ok)
                     {
                         _operationService.AddErrorMessage("Не удалось получить информацию о госте.");
                         return false;

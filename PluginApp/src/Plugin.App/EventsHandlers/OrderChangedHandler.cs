@@ -107,8 +107,8 @@ namespace Plugin.App.EventsHandlers
                     return $"order have no guest";
                 try
                 {
-                    var bqClient = _operationService.GetClientById(clientId);
-                    return $"{bqClient.Name} {bqClient.Phones.FirstOrDefault(x => x.IsMain)?.Value} {bqClient.CardNumber}";
+                    var client = _operationService.GetClientById(clientId);
+                    return $"{client.Name} {client.Phones.FirstOrDefault(x => x.IsMain)?.Value} {client.CardNumber}";
                 }
                 catch (EntityNotFoundException)
                 {

@@ -116,7 +116,7 @@ namespace Plugin.App.EventsHandlers
 
                 //Ретрай при ошибке от сервера
                 Policy.HandleInner<TimeoutException>()
-                    .WaitAndRetry(25, item => TimeSpan.FromSeconds(0), (restResponse, timeSpan, retryNumber, context) =>
+                    .WaitAndRetry(25, item => TimeSpan.FromSeconds(0), (exception, timeSpan, retryNumber, context) =>
                     {
                     })
                     .Execute(() =>
