@@ -89,8 +89,7 @@ namespace Plugin.App.Wpf.ViewModels
 
             _tokenSource = new CancellationTokenSource();
 
-            var newConfig = configurationService.Load();
-            RangeCountCharCardNumber = newConfig.RangeCountCharCardNumber;
+            RangeCountCharCardNumber = configurationService.Load().RangeCountCharCardNumber;
             configurationService.Changed
                 .Where(q => q != null)
                 .Subscribe(conf => RangeCountCharCardNumber = conf.RangeCountCharCardNumber);

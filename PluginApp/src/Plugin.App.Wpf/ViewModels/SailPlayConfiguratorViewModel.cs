@@ -60,12 +60,11 @@ namespace Plugin.App.Wpf.ViewModels
             LoadConfigCommand = ReactiveCommand.CreateFromObservable(LoadConfig);
             SaveConfigCommand = ReactiveCommand.CreateFromObservable(SaveConfigObservable);
 
-            var loadConfigDisposable = new CompositeDisposable
+            _disposables = new CompositeDisposable
             {
                 LoadConfigCommand.ThrownExceptions.Subscribe(ex => _logger.Error(ex, ex.Message)),
                 SaveConfigCommand.ThrownExceptions.Subscribe(ex => _logger.Error(ex, ex.Message)),
             };
-            _disposables = loadConfigDisposable;
 
             LoadConfigCommand.Execute().RunAsync(_tokenSource.Token);
         }
@@ -157,7 +156,7 @@ namespace Plugin.App.Wpf.ViewModels
         /// Кнопка закрывает окно настроек SailPlay.
         /// </summary>
         public ReactiveCommand<Unit, Unit> CloseCommand =>
-            ReactiveCommand.Create(((HostScreen as AppRouterScreen).View as System.Windows.Window).Close);
+            ReactiveCommand.Create((HostScreen as AppRouterScreen).View.Close);
 
         /// <summary>
         /// Загружает настройки
@@ -188,9 +187,9 @@ namespace Plugin.App.Wpf.ViewModels
             try
             {
                 var rangeValidator = new RangeCountCharValidator("^[\\d]*$|^[\\d]*-[\\d]*$");
-                var isValidTags = rangeValidator.Validate(RangeCountCharCardNumber);
+                var rangeValidation = rangeValidator.Validate(RangeCountCharCardNumber);
 
-                if (isValidTags.IsValid)
+                if (rangeValidation.IsValid)
                 {
                     if (ViewManager.CheckAdminPermission())
                     {
@@ -217,7 +216,7 @@ namespace Plugin.App.Wpf.ViewModels
 
                             Dispatcher.Invoke(() =>
                             {
-                                ((HostScreen as AppRouterScreen).View as System.Windows.Window).Close();
+                                (HostScreen as AppRouterScreen).View.Close();
                             });
 
                         }

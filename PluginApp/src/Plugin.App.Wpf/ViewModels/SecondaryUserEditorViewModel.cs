@@ -57,7 +57,7 @@ namespace Plugin.App.Wpf.ViewModels
             SaveCommand = ReactiveCommand.CreateFromObservable(SaveObservable);
             NotSaveCommand = ReactiveCommand.CreateFromObservable(NotSaveObservable);
 
-            var saveDisposable = new CompositeDisposable
+            _disposables = new CompositeDisposable
             {
                 SaveCommand.ThrownExceptions.Subscribe(ex => 
                 {
@@ -69,7 +69,6 @@ namespace Plugin.App.Wpf.ViewModels
                 }),
                 this.WhenAnyValue(vm => vm.BirthDate).Subscribe(OnBirthDateChange)
             };
-            _disposables = saveDisposable;
         }
 
         [Reactive]

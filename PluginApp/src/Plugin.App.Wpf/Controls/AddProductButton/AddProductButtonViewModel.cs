@@ -27,9 +27,7 @@ namespace Plugin.App.Wpf.Controls
         {
             _view = view;
             AddProductCommand = ReactiveCommand.CreateFromObservable(AddProduct);
-            var disp = new CompositeDisposable();
-            disp.Add(AddProductCommand.ThrownExceptions.Subscribe(ex => { }));
-            _disposables = disp;
+            _disposables = new CompositeDisposable { AddProductCommand.ThrownExceptions.Subscribe(ex => { }) };
         }
 
         [Reactive]
@@ -41,7 +39,7 @@ namespace Plugin.App.Wpf.Controls
         {
             return Observable
                 .StartAsync(
-                    () => Task.Factory.StartNew(() => { Action(); }),
+                    () => Task.Factory.StartNew(() => { AddProductToOrder(); }),
                     RxApp.MainThreadScheduler);
         }
 
@@ -50,7 +48,7 @@ namespace Plugin.App.Wpf.Controls
             _disposables?.Dispose();
         }
 
-        private void Action()
+        private void AddProductToOrder()
         {
 	        (Product.Screen as AppRouterScreen)?.View.Dispatcher.Invoke(() =>
 	        {
@@ -67,7 +65,7 @@ namespace Plugin.App.Wpf.Controls
 			        }
 
 			        var product = Product.OperationService.GetProductById(Product.Id);
-			        var order = Product.Order.Guests.AsEnumerable().FirstOrDefault();
+			        var guest = Product.Order.Guests.AsEnumerable().FirstOrDefault();
 
 			        var modifiers = Product.OperationService.GetGroupModifiers(product);
 
@@ -77,12 +75,12 @@ namespace Plugin.App.Wpf.Controls
 				        return;
 			        }
 
-			        var ss = Product.OperationService.CreateEditSession();
+			        var editSession = Product.OperationService.CreateEditSession();
 			        var orderStub = Product.OperationService.GetOrderById(Product.Order.Id);
 
-			        ss.AddOrderProductItem(1, product, orderStub, order);
+			        editSession.AddOrderProductItem(1, product, orderStub, guest);
 
-			        Product.OperationService.SubmitChanges(ss, Product.Credentials);
+			        Product.OperationService.SubmitChanges(editSession, Product.Credentials);
 
 			        Product.OperationService.AddNotificationMessage($"Блюдо '{product?.Name}' было добавлено.");
 		        }
